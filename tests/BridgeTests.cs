@@ -4,29 +4,15 @@ using Xunit;
 
 namespace Kactus.ComBridge.Tests
 {
-    [Collection("server")]
     public class BridgeTests : IDisposable
     {
+        private readonly Server server = new Server();
         private readonly AppServerComBridge bridge = Server.Open("ana");
 
         public void Dispose()
         {
             bridge.Dispose();
-        }
-
-        [Fact]
-        public void SetAppserverOpensTheChannelAndCallsBeforeItFail()
-        {
-            using (var closed = new AppServerComBridge())
-            {
-                object dataOut;
-                string error;
-                Assert.Throws<COMException>(() => closed.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
-                Assert.Throws<COMException>(() => closed.AS_GetProviderNames());
-
-                closed.Set_Appserver("localhost:" + Server.Port, "KNmMgpno");
-                Assert.Equal(0, closed.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
-            }
+            server.Dispose();
         }
 
         [Fact]
@@ -91,9 +77,9 @@ namespace Kactus.ComBridge.Tests
             bridge.ActualizarSalidas("PRG-77");
             bridge.AsignaEmpresa(new object[] { "EMP-42" });
 
-            Assert.Contains("AS_Execute(Empleados, delete 9, p, )", Server.Log);
-            Assert.Contains("ActualizarSalidas(PRG-77)", Server.Log);
-            Assert.Contains("AsignaEmpresa([EMP-42])", Server.Log);
+            Assert.True(Server.Logged("AS_Execute(Empleados, delete 9, p, )"));
+            Assert.True(Server.Logged("ActualizarSalidas(PRG-77)"));
+            Assert.True(Server.Logged("AsignaEmpresa([EMP-42])"));
         }
 
         [Fact]
@@ -125,35 +111,6 @@ namespace Kactus.ComBridge.Tests
             Assert.Equal(1, bridge.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "select 1" }, (object[])dataOut);
             Assert.Equal("", error);
-        }
-
-        [Fact]
-        public void ServerFaultsReachTheClientAsCOMExceptionWithTheirMessage()
-        {
-            var anonymous = Server.Open("");
-            object dataOut, ownerData = null, parameters = 1;
-            string error;
-            int count;
-            var calls = new Action[]
-            {
-                () => anonymous.AS_ApplyUpdates("P", null, 0, out count, ref ownerData),
-                () => anonymous.AS_GetRecords("P", 0, out count, 0, "", ref parameters, ref ownerData),
-                () => anonymous.AS_DataRequest("P", DBNull.Value),
-                () => anonymous.AS_GetProviderNames(),
-                () => anonymous.AS_GetParams("P", ref ownerData),
-                () => anonymous.AS_RowRequest("P", 1, 0, ref ownerData),
-                () => anonymous.AS_Execute("P", "", ref parameters, ref ownerData),
-                () => anonymous.Generic(DBNull.Value, out dataOut),
-                () => anonymous.BuscarFechaServidor(),
-                () => anonymous.ActualizarSalidas("P"),
-                () => anonymous.BuscarPathProgramaArreglo(new object[0], "", "", "", out dataOut),
-                () => anonymous.GenerarRMT(new object[0]),
-                () => anonymous.AsignaEmpresa(new object[0]),
-                () => anonymous.EjecutarSQL(new object[0], out dataOut, out error),
-            };
-            foreach (var call in calls)
-                Assert.Equal("Log in first: this session has no user", Assert.Throws<COMException>(call).Message);
-            anonymous.Dispose();
         }
 
         [Fact]

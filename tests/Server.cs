@@ -2,16 +2,18 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Kactus.ComBridge.Tests
 {
     /// <summary>
     /// Runs the stand-in app server from stubs/AppServer as its own process on one loopback port,
-    /// shared by every test class through one collection, so the classes never run side by side.
-    /// It runs apart from the tests because Mono's net.tcp listener keeps accepting connections
-    /// after its host is closed in the same process, which hangs a restart there.
+    /// a new one for each test, so the tests never run side by side. Under Mono a net.tcp listener
+    /// can stop accepting clients once sessions have overlapped, so no server outlives its test.
     /// </summary>
     public class Server : IDisposable
     {
@@ -25,11 +27,15 @@ namespace Kactus.ComBridge.Tests
         }
 
         /// <summary>
-        /// The lines the server has written to its console, one per call.
+        /// Waits up to five seconds for the server to write, in its line for a call, the text given.
         /// </summary>
-        public static string Log
+        public static bool Logged(string text)
         {
-            get { lock (log) return log.ToString(); }
+            for (int i = 0; i < 50; i++, Thread.Sleep(100))
+                lock (log)
+                    if (log.ToString().Contains(text))
+                        return true;
+            return false;
         }
 
         private void Start()
@@ -71,10 +77,5 @@ namespace Kactus.ComBridge.Tests
             bridge.ProgramLogin(new object[] { user, "secreto" }, out dataOut, out error);
             return bridge;
         }
-    }
-
-    [CollectionDefinition("server")]
-    public class ServerCollection : ICollectionFixture<Server>
-    {
     }
 }

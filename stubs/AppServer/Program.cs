@@ -10,6 +10,7 @@ using Kactus.ComBridge.ServiceReference;
 
 namespace AppServer
 {
+    // Mono sends a FaultException's own text to the client only when exception details are included.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IAppServerWcf
     {
