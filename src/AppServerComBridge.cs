@@ -55,15 +55,18 @@ namespace Kactus.ComBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call creates a new channel, and the previous one is simply replaced.
+            // Each call creates a new channel; the previous one is aborted to free its connection.
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             var watch = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB);
             com = watch.Channel;
         }
 
         #region Interfaz ASappserver
         /// <summary>
-        /// Retries once after a lost connection or timeout, reconnecting and logging in first. An
-        /// exception thrown by the retry is not caught here and reaches the client unwrapped.
+        /// After a lost connection or timeout it reconnects and logs in again, but does not send the
+        /// delta again, since the server may already have applied it; the client gets the failure.
+        /// An exception thrown by the reconnect is not caught here and reaches the client unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -88,28 +91,12 @@ namespace Kactus.ComBridge
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                vRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (vRes == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return vRes;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                vRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (vRes == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return vRes;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -343,13 +330,13 @@ namespace Kactus.ComBridge
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -527,8 +514,9 @@ namespace Kactus.ComBridge
             }
         }
         /// <summary>
-        /// Retries once after a lost connection or timeout, following a reconnect and a new login.
-        /// A failure on that retry is not wrapped.
+        /// After a lost connection or timeout it reconnects and logs in again, but does not run the
+        /// statement again, since the server may already have run it. A failure on the reconnect is
+        /// not wrapped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -550,23 +538,13 @@ namespace Kactus.ComBridge
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                //Parametros de entrada
-                argo1 = (object[])pDataIN;
                 InicializaServer();
-                vRes = com.EjecutarSQL(argo1, out argo2, out pStError);
-                //Obtiene los datos de salida
-                pDataOUT = argo2;
-                return vRes;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException ex)
             {
-                //Parametros de entrada
-                argo1 = (object[])pDataIN;
                 InicializaServer();
-                vRes = com.EjecutarSQL(argo1, out argo2, out pStError);
-                //Obtiene los datos de salida
-                pDataOUT = argo2;
-                return vRes;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

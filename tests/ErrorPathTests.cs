@@ -58,7 +58,7 @@ namespace Kactus.ComBridge.Tests
         }
 
         [Fact]
-        public void RetriedCallsRebuildTheChannelAndLogInAgain()
+        public void LostConnectionsRebuildTheChannelAndLogInAgain()
         {
             using (var bridge = Server.Open("ana"))
             {
@@ -67,9 +67,20 @@ namespace Kactus.ComBridge.Tests
                 object parameters = "x", ownerData = null;
                 Assert.Equal("Empleados: select [x]", bridge.AS_GetRecords("Empleados", 0, out recsOut, 0, "select", ref parameters, ref ownerData));
 
-                server.Restart();
+                // The server may already have run an update or a statement, so after the new
+                // login it is reported and not sent again.
                 object dataOut;
                 string error;
+                var notResent = new Action[]
+                {
+                    () => bridge.AS_ApplyUpdates("Nomina", "delta", 0, out recsOut, ref ownerData),
+                    () => bridge.EjecutarSQL(new object[] { "update nomina" }, out dataOut, out error),
+                };
+                foreach (var call in notResent)
+                {
+                    server.Restart();
+                    Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(call).Message);
+                }
                 Assert.Equal(1, bridge.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
             }
         }
