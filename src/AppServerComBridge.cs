@@ -58,8 +58,7 @@ namespace Kactus.ComBridge
             // Each call creates a new channel; the previous one is aborted to free its connection.
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            var watch = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB);
-            com = watch.Channel;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
         }
 
         #region Interfaz ASappserver
@@ -120,7 +119,7 @@ namespace Kactus.ComBridge
                 Params = "";
             }
             object[] argo;
-            if ((Params is object[]) && (!(Params is DBNull)))
+            if (Params is object[])
             {
                 argo = (object[])Params;
             }
@@ -466,9 +465,7 @@ namespace Kactus.ComBridge
                 //Parametros de entrada
                 object[] argo1 = (object[])pDataIN;
 
-                int vRes = com.GenerarRMT(argo1);
-
-                return vRes;
+                return com.GenerarRMT(argo1);
             }
             catch (System.ServiceModel.FaultException ex)
             {
