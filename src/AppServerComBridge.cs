@@ -141,14 +141,14 @@ namespace Kactus.ComBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 vRes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref argo, ref OwnerData);
                 Params = "";
                 return vRes;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 vRes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref argo, ref OwnerData);
@@ -186,7 +186,7 @@ namespace Kactus.ComBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, argo);
@@ -210,7 +210,7 @@ namespace Kactus.ComBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -234,7 +234,7 @@ namespace Kactus.ComBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -258,7 +258,7 @@ namespace Kactus.ComBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
